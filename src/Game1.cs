@@ -62,14 +62,14 @@ namespace CurseOfTheCrescentIsleDX
         /// <summary>
         /// Called when the game is exiting.
         /// </summary>
-        protected override void OnExiting(object sender, EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             base.OnExiting(sender, args);
         }
 
         private void LoadConfigData(ContentManager content)
         {
-            DirectoryInfo dir = new DirectoryInfo("/Application/" + content.RootDirectory + "\\Config");
+            DirectoryInfo dir = new DirectoryInfo(Path.Combine(AppContext.BaseDirectory, content.RootDirectory, "Config"));
             //no config folder
             if (!dir.Exists) return;
 
@@ -82,7 +82,7 @@ namespace CurseOfTheCrescentIsleDX
                 {
                     XmlReaderSettings settings = new XmlReaderSettings();
                     settings.IgnoreWhitespace = true;
-                    string in_path = "/Application/Content/Config/Config.xml";
+                    string in_path = Path.Combine(dir.FullName, "Config.xml");
 
                     string input_language = File.ReadAllText(in_path);
                     XmlReader xmlInput = XmlReader.Create(new StringReader(input_language), settings);
@@ -93,7 +93,7 @@ namespace CurseOfTheCrescentIsleDX
                     // A malformed file throws here. A missing node below makes SelectSingleNode
                     // return null, and reading its Value then throws. Either way the exception
                     // leaves the constructor and the game does not start.
-                    xmlDoc.Load("Application/" + content.RootDirectory + "\\Config\\" + file.Name);
+                    xmlDoc.Load(Path.Combine(dir.FullName, file.Name));
 
                     //fills with passable tile codes for effect tiles
                     String passableTilesString = xmlDoc.SelectSingleNode("Data/GlobalSettings/PassableTiles/text()").Value;

@@ -50,6 +50,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
         TOWER_TILE = 1289,
         TOWER_TILE2 = 256,
         NORMAL = 0x4000,    //16384 - entities with eyes and body
+        NORMAL_UNINITIALIZED = 0x4001, //16385 - a normal entity not yet activated
         BLANK = 0x55,       //85 - no eyes on these entities
         FIRE_HEAD = 0x611,  //1553 - Fire Type I, head - 3 shot at player
         FIRE_VERT_NECK = 0x691, //1681 - Fire Type I, vertical neck 

@@ -767,7 +767,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 {
                     if (Level.Name.ToString().Contains("Secret"))
                     {
-                        Level.TransitionOffStage(gameTime, LevelTransitionType.FadeToBlackTileShrink);
+                        Level.TransitionOffStage(gameTime, LevelTransitionType.FadeToBlackTileScaleSmall);
                     }
                     else
                     {

@@ -94,6 +94,10 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
             get { return camera; }
             set { camera = value; }
         }
+        public CollisionHandler CollisionHandler
+        {
+            get { return collisionHandler; }
+        }
         LevelNameEnum name;
         public LevelNameEnum Name
         {
@@ -1219,7 +1223,7 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
             {
                 passableBlockTile.Position = (new Vector2(x * Global.TileSizeX, y * Global.TileSizeY));
                 passableBlockTile.calculateHitboxWorldLocal();
-                return solidBlockTile;
+                return passableBlockTile;
             }
             else
                 return tiles[x, y];

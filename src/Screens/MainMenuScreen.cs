@@ -424,6 +424,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
 
         void ConfirmExitMessageBoxAccepted(object sender, PlayerIndexEventArgs e)
         {
+            ScreenManager.Game.Exit();
         }
 
 

@@ -1,0 +1,13 @@
+namespace CurseOfTheCrescentIsleDX
+{
+    public static class Program
+    {
+        static void Main()
+        {
+            using (Game1 game = new Game1())
+            {
+                game.Run();
+            }
+        }
+    }
+}
