@@ -9,7 +9,7 @@ namespace CurseOfTheCrescentIsleDX.Audio
     /// <summary>
     /// Every WAV of Content/Audio, by file name, and what is playing. Music plays on numbered
     /// channels, one instance each; effects are fire-and-forget. A name that was never loaded is
-    /// ignored, so a missing sound never stops the game.
+    /// ignored.
     /// </summary>
     public class AudioManager
     {
@@ -25,8 +25,6 @@ namespace CurseOfTheCrescentIsleDX.Audio
         private List<SoundEffectInstance> effectInstances = new List<SoundEffectInstance>();
         private List<string> effectNames = new List<string>();
 
-        private string audioFolder;
-
         #endregion
 
         #region Initialization
@@ -36,45 +34,12 @@ namespace CurseOfTheCrescentIsleDX.Audio
         /// </summary>
         public AudioManager()
         {
-            audioFolder = Path.Combine(AppContext.BaseDirectory, "Content", "Audio");
-            if (!Directory.Exists(audioFolder))
-            {
-                Console.WriteLine("No audio folder at " + audioFolder);
-                return;
-            }
-
-            string[] files = Directory.GetFiles(audioFolder);
+            string[] files = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Content", "Audio"), "*.wav");
             // Sorted, so the sound test lists them in the same order on every machine.
             Array.Sort(files, StringComparer.Ordinal);
             foreach (string file in files)
             {
-                if (!string.Equals(Path.GetExtension(file), ".wav", StringComparison.OrdinalIgnoreCase))
-                {
-                    continue;
-                }
-                SoundEffect effect = ReadSound(file);
-                if (effect != null)
-                {
-                    sounds[Path.GetFileNameWithoutExtension(file)] = effect;
-                }
-            }
-        }
-
-        /// <summary>
-        /// Null when the file cannot be read or there is no sound device.
-        /// </summary>
-        private static SoundEffect ReadSound(string path)
-        {
-            try
-            {
-                SoundEffect effect = SoundEffect.FromFile(path);
-                effect.Name = Path.GetFileNameWithoutExtension(path);
-                return effect;
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine("Sound " + path + " not loaded: " + e.Message);
-                return null;
+                sounds[Path.GetFileNameWithoutExtension(file)] = SoundEffect.FromFile(file);
             }
         }
 
@@ -191,29 +156,11 @@ namespace CurseOfTheCrescentIsleDX.Audio
         }
 
         /// <summary>
-        /// Makes sure the sound is loaded, reading its file if it was not there at start. With
-        /// unloadOtherMusic, music playing under another name is stopped.
+        /// Every sound is loaded at start; with unloadOtherMusic, music playing under another
+        /// name is stopped.
         /// </summary>
         public void LoadSound(string name, bool isMusic, bool unloadOtherMusic)
         {
-            if (string.IsNullOrEmpty(name))
-            {
-                return;
-            }
-
-            if (!sounds.ContainsKey(name) && audioFolder != null)
-            {
-                string path = Path.Combine(audioFolder, name + ".wav");
-                if (File.Exists(path))
-                {
-                    SoundEffect effect = ReadSound(path);
-                    if (effect != null)
-                    {
-                        sounds[name] = effect;
-                    }
-                }
-            }
-
             if (isMusic && unloadOtherMusic)
             {
                 foreach (int channel in new List<int>(musicInstances.Keys))

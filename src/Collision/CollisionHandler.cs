@@ -25,6 +25,9 @@ namespace CurseOfTheCrescentIsleDX.Collision
                 touchEvents(player);
             }
             moveAxis(mover, (int)step.X, true);
+            // Whether it stands on something is found again by the vertical move; until then the
+            // last update's answer holds.
+            mover.IsOnSomething = false;
             moveAxis(mover, (int)step.Y, false);
             // Resting against the floor (or the ceiling under reversed gravity) is found by
             // looking one pixel further in the direction of gravity.
@@ -96,7 +99,9 @@ namespace CurseOfTheCrescentIsleDX.Collision
                     if (tile == null || !tile.Active || tile.CollisionType == CollisionType.Passable)
                         continue;
                     Rectangle tileBox = tile.HitboxWorld();
-                    if (!next.Intersects(tileBox) || now.Intersects(tileBox))
+                    // The level's edge is one tile object moved to each place asked for, so it
+                    // is counted once.
+                    if (!next.Intersects(tileBox) || now.Intersects(tileBox) || hits.Contains(tile))
                         continue;
                     // Platforms hold only what comes down onto them from above.
                     if (tile.CollisionType == CollisionType.Platform && (offset.Y <= 0 || now.Bottom > tileBox.Top))

@@ -61,7 +61,6 @@ namespace CurseOfTheCrescentIsleDX.Physics
             Vector2 move = velocity * seconds + remainderVelocity;
             Vector2 step = new Vector2((int)move.X, (int)move.Y);
             remainderVelocity = move - step;
-            isOnSomething = false;
             Level.CollisionHandler.move(this, step);
             desiredPosition = position;
             testForWater1Collision();

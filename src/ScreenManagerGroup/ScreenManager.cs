@@ -25,8 +25,7 @@ namespace CurseOfTheCrescentIsleDX.ScreenManagerGroup
         public static AudioManager audioManager;
 
         /// <summary>
-        /// Every map of Content/Maps, keyed by its file name, in LevelNameEnum order. Filled in
-        /// LoadContent.
+        /// The map of every stage, in LevelNameEnum order. Filled in LoadContent.
         /// </summary>
         public static Dictionary<LevelNameEnum, XmlDocument> mapDictionary = new Dictionary<LevelNameEnum, XmlDocument>();
 
@@ -113,38 +112,17 @@ namespace CurseOfTheCrescentIsleDX.ScreenManagerGroup
         }
 
         /// <summary>
-        /// Reads every Content/Maps/*.tmx whose name is a LevelNameEnum member.
+        /// Reads the map of every stage, Content/Maps/(stage name).tmx, in LevelNameEnum order.
         /// </summary>
         private static void LoadMaps()
         {
             mapDictionary.Clear();
-
-            string mapFolder = Path.Combine(AppContext.BaseDirectory, "Content", "Maps");
-            if (!Directory.Exists(mapFolder))
+            foreach (LevelNameEnum levelName in Enum.GetValues(typeof(LevelNameEnum)))
             {
-                Console.WriteLine("No map folder at " + mapFolder);
-                return;
-            }
-
-            SortedDictionary<LevelNameEnum, XmlDocument> maps = new SortedDictionary<LevelNameEnum, XmlDocument>();
-            foreach (string file in Directory.GetFiles(mapFolder, "*.tmx"))
-            {
-                string name = Path.GetFileNameWithoutExtension(file);
-                LevelNameEnum levelName;
-                // A stray file that names no stage is skipped rather than stopping the game.
-                if (!Enum.TryParse(name, false, out levelName) || !Enum.IsDefined(typeof(LevelNameEnum), levelName) ||
-                    levelName.ToString() != name)
+                if (levelName != LevelNameEnum.Failure)
                 {
-                    Console.WriteLine("Map " + name + " names no stage; skipped");
-                    continue;
+                    mapDictionary.Add(levelName, ReadMap(Path.Combine(AppContext.BaseDirectory, "Content", "Maps", levelName + ".tmx")));
                 }
-                maps[levelName] = ReadMap(file);
-            }
-
-            // Added in enum order, so enumerating the dictionary lists the stages in that order.
-            foreach (KeyValuePair<LevelNameEnum, XmlDocument> map in maps)
-            {
-                mapDictionary.Add(map.Key, map.Value);
             }
         }
 
@@ -295,15 +273,7 @@ namespace CurseOfTheCrescentIsleDX.ScreenManagerGroup
         /// </summary>
         public void LoadLevel(string name)
         {
-            LevelNameEnum levelName = (LevelNameEnum)Enum.Parse(typeof(LevelNameEnum), name);
-            XmlDocument map;
-            if (!mapDictionary.TryGetValue(levelName, out map))
-            {
-                // Not loaded at start (no LoadContent yet): read the file itself.
-                map = ReadMap(Path.Combine(AppContext.BaseDirectory, "Content", "Maps", name + ".tmx"));
-                mapDictionary[levelName] = map;
-            }
-            stage = map;
+            stage = mapDictionary[(LevelNameEnum)Enum.Parse(typeof(LevelNameEnum), name)];
         }
 
         #endregion
