@@ -301,13 +301,19 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
         }
 
         /// <summary>
-        /// A player standing on this event tells it so every update; that does not move it.
+        /// A player standing on this event tells it so every update. The player is carried by
+        /// this event's movement (totalMovementVector), so its own sideways speed is dropped.
         /// </summary>
         public override void hitTop(Entity other)
         {
-            if (!(other is Player))
+            Player player = other as Player;
+            if (player == null)
             {
                 base.hitTop(other);
+            }
+            else
+            {
+                player.Velocity = new Vector2(0, player.Velocity.Y);
             }
         }
 
