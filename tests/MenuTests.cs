@@ -117,7 +117,7 @@ namespace Game.Tests
 
                 for (int page = 0; page < pages.Count / 3; page++)
                 {
-                    Assert.Equal(FirstLine(pages[page * 3 + 2]), Field<List<string>>(credits, "textLines")[0]);
+                    Assert.Equal(pages[page * 3 + 2], Field<string>(credits, "text"));
                     Assert.True(ScreenManager.audioManager.IsSoundActive(pages[page * 3 + 1], true));
                     Press(credits, Keys.Enter);
                 }
@@ -137,11 +137,6 @@ namespace Game.Tests
                 Pump(60, () => !Showing("CreditsScreen"));
                 Assert.Same(menu, Top);
             });
-        }
-
-        private static string FirstLine(string text)
-        {
-            return text.Trim().Split('\n')[0].Trim();
         }
 
         private string[] Names()
