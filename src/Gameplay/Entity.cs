@@ -53,7 +53,8 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
             this.facing = facing;
             active = true;
             visible = true;
-            // Starting again also restores frames that a SoftReset cleared.
+            // Built again from its name, since a SoftReset clears the frames of the current one.
+            CurrentAnimation.setAnimation(CurrentAnimation.Name);
             CurrentAnimation.Start();
             calculateHitboxWorldLocal();
         }

@@ -12,7 +12,6 @@ namespace CurseOfTheCrescentIsleDX.GraphicsProcessing
     public class Animation
     {
         private string name;
-        private List<string> frameNames;
         private List<Frame> frameList;
         private int currentFrameIndex;
         private bool looped = true;
@@ -38,6 +37,7 @@ namespace CurseOfTheCrescentIsleDX.GraphicsProcessing
         public void setAnimation(string name)
         {
             int tileNumber;
+            List<string> frameNames;
             if (Global.animationDictionary.ContainsKey(name))
             {
                 frameNames = Global.animationDictionary[name];
@@ -62,18 +62,14 @@ namespace CurseOfTheCrescentIsleDX.GraphicsProcessing
         }
 
         /// <summary>
-        /// Starts again from the first frame, restoring every frame's rectangle and length in
-        /// case a SoftReset cleared them.
+        /// Starts again from the first frame.
         /// </summary>
         public void Start()
         {
-            for (int i = 0; i < frameList.Count; i++)
+            foreach (Frame frame in frameList)
             {
-                Frame original = Frame.getFrame(frameNames[i]);
-                frameList[i].TextureLocation = original.TextureLocation;
-                frameList[i].Timer.MaxMilliseconds = original.Timer.MaxMilliseconds;
-                frameList[i].Timer.Reset();
-                frameList[i].CurrentMilliseconds = 0;
+                frame.Timer.Reset();
+                frame.CurrentMilliseconds = 0;
             }
             currentFrameIndex = 0;
         }

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using CurseOfTheCrescentIsleDX.ScreenManagerGroup;
 
 namespace CurseOfTheCrescentIsleDX.Screens
@@ -15,9 +14,6 @@ namespace CurseOfTheCrescentIsleDX.Screens
 
         private static readonly Color backgroundColor = new Color(24, 20, 48);
 
-        // 1x1 white, stretched over the viewport and tinted.
-        private Texture2D blankTexture;
-
         #endregion
 
         #region Initialization
@@ -26,21 +22,6 @@ namespace CurseOfTheCrescentIsleDX.Screens
         {
             TransitionOnTime = TimeSpan.FromSeconds(0.5);
             TransitionOffTime = TimeSpan.FromSeconds(0.5);
-        }
-
-        public override void LoadContent()
-        {
-            blankTexture = new Texture2D(ScreenManager.GraphicsDevice, 1, 1);
-            blankTexture.SetData(new Color[] { Color.White });
-        }
-
-        public override void UnloadContent()
-        {
-            if (blankTexture != null)
-            {
-                blankTexture.Dispose();
-                blankTexture = null;
-            }
         }
 
         #endregion
@@ -55,14 +36,12 @@ namespace CurseOfTheCrescentIsleDX.Screens
             base.Update(gameTime, otherScreenHasFocus, false);
         }
 
+        /// <summary>
+        /// It is the bottom screen, so clearing to its colour is drawing it over the black.
+        /// </summary>
         public override void Draw(GameTime gameTime)
         {
-            SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
-            Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
-
-            spriteBatch.Begin();
-            spriteBatch.Draw(blankTexture, new Rectangle(0, 0, viewport.Width, viewport.Height), backgroundColor * TransitionAlpha);
-            spriteBatch.End();
+            ScreenManager.GraphicsDevice.Clear(backgroundColor * TransitionAlpha);
         }
 
         #endregion

@@ -56,16 +56,6 @@ namespace CurseOfTheCrescentIsleDX.Screens
         /// </summary>
         public override void HandleInput(InputState input)
         {
-            if (menuEntries.Count == 0)
-            {
-                PlayerIndex cancellingPlayer;
-                if (input.IsMenuCancel(ControllingPlayer, out cancellingPlayer))
-                {
-                    OnCancel(cancellingPlayer);
-                }
-                return;
-            }
-
             if (input.IsMenuUp(ControllingPlayer))
             {
                 selectedEntry--;
@@ -155,11 +145,6 @@ namespace CurseOfTheCrescentIsleDX.Screens
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
-
-            if (selectedEntry >= menuEntries.Count)
-            {
-                selectedEntry = 0;
-            }
 
             for (int i = 0; i < menuEntries.Count; i++)
             {
