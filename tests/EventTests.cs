@@ -42,6 +42,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MobymWalkingIntoAKingAgainstAWallHurtsButCannotPushHimIntoIt()
+        {
+            Play(() =>
+            {
+                Stage stage = Start(LevelNameEnum.Level1Part1);
+                TimerCustom invincible = stage.Player.Timers[(int)TimerNameType.HIT_INVINCIBLE_TIMER];
+                Assert.True(stage.StepUntil(() => invincible.Done, 300));
+                // Just right of the pen's left wall (x 560-576); the MOBYM turns at the right one.
+                stage.Place(568, 112);
+                Assert.True(stage.StepUntil(() => stage.Player.Health < 3, 240), "never reached");
+                stage.Step(60);
+
+                Assert.Equal(2, stage.Player.Health);
+                Assert.Equal(576, stage.Player.HitboxWorld().Left);
+                Assert.Equal(144, stage.Player.HitboxWorld().Bottom);
+            });
+        }
+
+        [Fact]
         public void EnemyIsLiftedThrownReboundsAtAWallAndIsCaught()
         {
             Play(() =>

@@ -208,6 +208,14 @@ namespace Game.Tests
                 Assert.True(stage.Player.isQueen);
                 Assert.Equal("QueenStanding", stage.Player.CurrentAnimation.Name);
                 Assert.Equal(LevelNameEnum.Level1Part1, stage.Level.Name);
+
+                // Her taller hitbox starts on the ground, not in it, and she walks off.
+                stage.Step(5);
+                Assert.Equal(144, stage.Player.HitboxWorld().Bottom);
+                float x = stage.Player.Position.X;
+                stage.Step(36, Keys.Right);
+                Assert.True(stage.Player.Position.X - x >= 25, "walked " + (stage.Player.Position.X - x));
+                Assert.Equal(144, stage.Player.HitboxWorld().Bottom);
             });
         }
 

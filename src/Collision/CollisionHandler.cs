@@ -24,6 +24,7 @@ namespace CurseOfTheCrescentIsleDX.Collision
             {
                 touchEvents(player);
             }
+            standOnSunkTile(mover);
             moveAxis(mover, (int)step.X, true);
             // Whether it stands on something is found again by the vertical move; until then the
             // last update's answer holds.
@@ -59,6 +60,30 @@ namespace CurseOfTheCrescentIsleDX.Collision
                 }
                 mover.Position = mover.Position + offset;
                 mover.DesiredPosition = mover.Position;
+            }
+        }
+
+        /// <summary>
+        /// A falling mover whose feet are a few pixels inside the top of a solid tile (a stage
+        /// start places the queen's taller hitbox there) is set on top of it, as if it had landed.
+        /// </summary>
+        private void standOnSunkTile(PhysicsEntity mover)
+        {
+            if (mover.Acceleration.Y <= 0)
+                return;
+            Rectangle box = mover.HitboxWorld();
+            int y = (int)Math.Floor((box.Bottom - 1) / (float)Global.TileSizeY);
+            for (int x = (int)Math.Floor(box.Left / (float)Global.TileSizeX); x * Global.TileSizeX < box.Right; x++)
+            {
+                Entity tile = mover.Level.getTile(x, y);
+                if (tile == null || !tile.Active || tile.CollisionType != CollisionType.Impassable)
+                    continue;
+                Rectangle tileBox = tile.HitboxWorld();
+                if (box.Top < tileBox.Top && box.Bottom - tileBox.Top < Global.TileSizeY / 2)
+                {
+                    mover.hitBottom(tile);
+                    return;
+                }
             }
         }
 
@@ -126,7 +151,8 @@ namespace CurseOfTheCrescentIsleDX.Collision
 
         /// <summary>
         /// An event the player already overlaps (it walked into the player) is handed to the
-        /// player on the side it came from.
+        /// player on the side it came from. The player's own code stops it at the event's edge;
+        /// it is pushed there only as far as the tiles and the level's edges let it move.
         /// </summary>
         private void touchEvents(Player player)
         {
@@ -141,10 +167,14 @@ namespace CurseOfTheCrescentIsleDX.Collision
                 Rectangle eventBox = ev.HitboxWorld();
                 if (!box.Intersects(eventBox))
                     continue;
+                float x = player.Position.X;
                 if (eventBox.Center.X >= box.Center.X)
                     player.hitRight(ev);
                 else
                     player.hitLeft(ev);
+                int push = (int)Math.Round(player.Position.X - x);
+                player.Position = new Vector2(x, player.Position.Y);
+                moveAxis(player, push, true);
                 box = player.HitboxWorld();
             }
         }
