@@ -238,6 +238,10 @@ namespace Game.Tests
                 Assert.True(stage.Player.SwitchingStage);
 
                 WaitForStage(stage, LevelNameEnum.Level1TowerTopSecret);
+                // The king comes through drawn and animating.
+                stage.Step(1);
+                Assert.NotEqual(Rectangle.Empty, stage.Player.SourceRectangle);
+                Assert.True(stage.Player.CurrentAnimation.FrameList.TrueForAll(f => f.Timer.MaxMilliseconds > 0));
             });
         }
 

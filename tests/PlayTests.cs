@@ -157,6 +157,12 @@ namespace Game.Tests
                 }
                 Assert.Equal(2, stage.Player.Health);
                 Assert.InRange(frames * 16, 1800, 2100);
+
+                // Out of the water, on dry ground, the count stops: no heart goes once the four
+                // seconds' invincibility from the last one are over.
+                stage.Place(40, 112);
+                stage.Step(520);
+                Assert.Equal(2, stage.Player.Health);
             });
         }
 

@@ -53,8 +53,6 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
             this.facing = facing;
             active = true;
             visible = true;
-            // Built again from its name, since a SoftReset clears the frames of the current one.
-            CurrentAnimation.setAnimation(CurrentAnimation.Name);
             CurrentAnimation.Start();
             calculateHitboxWorldLocal();
         }

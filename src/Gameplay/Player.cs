@@ -1332,6 +1332,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
             {
                 if (isOnSomething && acceleration.Y > 0)
                 {
+                    waterRippling = false;
                     Rectangle r = HitboxWorld();
                     // Only a non-solid tile 5 pixels above the feet sets the current or water
                     // state. Flowing tiles push at 550 one way or the other.
@@ -1436,9 +1437,9 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
             float toReturn = 0.0f;
             // Only capital letters are voiced. Spaces, punctuation and any other characters return
             // 0, which makes their blip silent.
-            if (dialogueArray[dialogueIndex].Length > letterPosition)
+            if (dialogueArray[dialogueIndex].Length >= letterPosition)
             {
-                string c = dialogueArray[dialogueIndex].Substring(letterPosition, 1);
+                string c = dialogueArray[dialogueIndex].Substring(letterPosition - 1, 1);
                 switch (c)
                 {
                     case "A":
@@ -1506,9 +1507,9 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
         {
             float toReturn = 0.0f;
             // Letters fall into three groups of pitch: 0, -0.1 and +0.1. Anything else gets 0.
-            if (dialogueArray[dialogueIndex].Length > letterPosition)
+            if (dialogueArray[dialogueIndex].Length >= letterPosition)
             {
-                string c = dialogueArray[dialogueIndex].Substring(letterPosition, 1);
+                string c = dialogueArray[dialogueIndex].Substring(letterPosition - 1, 1);
                 switch (c)
                 {
                     case "A":

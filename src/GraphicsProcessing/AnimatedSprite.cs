@@ -34,13 +34,11 @@ namespace CurseOfTheCrescentIsleDX.GraphicsProcessing
         public override void SoftReset()
         {
             base.SoftReset();
-            // Reset clears the frame data of the current animation object itself, so anything else
-            // sharing it is affected.
+            // Reset rewinds the frames of the current animation; their rectangles and durations
+            // stay.
             for (int a = 0; a < currentAnimation.FrameCount; a++)
             {
                 currentAnimation.FrameList[a].CurrentMilliseconds = 0;
-                currentAnimation.FrameList[a].TextureLocation = Rectangle.Empty;
-                currentAnimation.FrameList[a].Timer.MaxMilliseconds = 0;
                 currentAnimation.FrameList[a].Timer.CurrentMilliseconds = 0;
             }
         }

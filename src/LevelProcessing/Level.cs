@@ -752,6 +752,8 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                             XmlNodeList childDoms = childDom.ChildNodes;
                             foreach (XmlNode child in childDoms)
                             {
+                                if (ev == null)
+                                    break;
                                 string propertyName = child.Attributes["name"].Value.ToString();
                                 switch (propertyName)
                                 {
@@ -963,8 +965,8 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                                         int playerCountFloat = int.Parse(child.Attributes["value"].Value.ToString());
                                         // Setting ev to null drops this event from the level when
                                         // fewer players are present than the property asks for;
-                                        // properties read after this one in the same object would
-                                        // then hit a null ev.
+                                        // properties after this one in the same object are then
+                                        // not read.
                                         if (players.Count < playerCountFloat)
                                             ev = null;
                                         break;

@@ -246,8 +246,6 @@ namespace CurseOfTheCrescentIsleDX.Screens
 
 
 
-            spriteBatch.GraphicsDevice.Clear(Color.Black);
-
             spriteBatch.Begin(SpriteSortMode.BackToFront,
                                           BlendState.NonPremultiplied,
                                           SamplerState.PointClamp,

@@ -79,8 +79,8 @@ namespace CurseOfTheCrescentIsleDX.Screens
 
             // Integer zoom from the monitor width keeps a whole-number scale of the 320x180 base
             // at 16:9. For example, 1920 / 320 = 6 gives 1920x1080, and 1366 / 320 = 4 gives
-            // 1280x720.
-            int zoom = CurseOfTheCrescentIsleDX.Game1.graphics.GraphicsDevice.Adapter.CurrentDisplayMode.Width / 320;
+            // 1280x720. Back in a window, the chosen resolution applies again.
+            int zoom = (fullscreen ? CurseOfTheCrescentIsleDX.Game1.graphics.GraphicsDevice.Adapter.CurrentDisplayMode.Width : parseX(resolutions[selectedResolution])) / 320;
             int width = zoom * 320;
             int height = zoom * 180;
 
