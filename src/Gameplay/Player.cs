@@ -122,10 +122,10 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
             // in rippling water.
             Timers[(int)TimerNameType.UNDERWATER_TIMER_NAME].ForceComplete();
             Timers[(int)TimerNameType.GRAVITY_FLIPPER_TIMER] = new TimerCustom(100);
-            Timers[(int)TimerNameType.JUMP_TIMER_NAME].MaxMilliseconds = (ushort)(96);
+            Timers[(int)TimerNameType.JUMP_TIMER_NAME].MaxMilliseconds = 96;
             Timers[(int)TimerNameType.PICKUP_TIMER_NAME] = new TimerCustom(400);
             Timers[(int)TimerNameType.CLIMB_TIMER_NAME] = new TimerCustom(80);
-            Timers[(int)TimerNameType.SHOOT_FIRE_TIMER_NAME] = new TimerCustom(128);
+            Timers[(int)TimerNameType.INVINCIBLE_GRAV_FLIP_TIMER] = new TimerCustom(128);
             Timers[(int)TimerNameType.SHOW_DIALOGUE_TIMER] = new TimerCustom(8000);
             Timers[(int)TimerNameType.TALKING_TIMER] = new TimerCustom(80);
             Timers[(int)TimerNameType.RESET_TIMER] = new TimerCustom(3500);
@@ -143,7 +143,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                                    spriteEffects, 0.01f, Animation.getAnimation(AnimationName.DialogueBox));
 
             heart = new AnimatedSprite(new Vector2(0, 0), Color.White, texture, 0, Vector2.Zero, Vector2.One,
-                                   spriteEffects, 0.011f, Animation.getAnimation((281).ToString()));
+                                   spriteEffects, 0.011f, Animation.getAnimation(((int)EntityType.HEART).ToString()));
 
             // Indices 1, 3 and 4 share player one's bindings, and 2 uses player two's. Any other
             // index leaves controllerBinding null, which HandleInput reads.
@@ -253,7 +253,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 {
                     return;
                 }
-                if (carryingEnemy != null && carryingEnemy.Type == EntityType.GRAVITY_FLIPPER && !isTimerDone(TimerNameType.SHOOT_FIRE_TIMER_NAME))
+                if (carryingEnemy != null && carryingEnemy.Type == EntityType.GRAVITY_FLIPPER && !isTimerDone(TimerNameType.INVINCIBLE_GRAV_FLIP_TIMER))
                 {
                     return;
                 }
@@ -322,14 +322,14 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 Event e = (Event)entity;
                 // A thrown enemy that hits the player is caught, except for fire and the boss hand
                 // types listed here.
-                if (((Event)entity).pickupGrabState == PickupGrabState.Thrown)
+                if (e.pickupGrabState == PickupGrabState.Thrown)
                 {
                     if (e.Type != EntityType.VERTICAL_FIRE && e.Type != EntityType.SHOOTS_LEFT &&
                         e.Type != EntityType.SHOOTS_LEFT_BLUE && e.Type != EntityType.SHOOTS_RIGHT &&
                         e.Type != EntityType.SHOOTS_RIGHT_BLUE && e.Type != EntityType.LEFT_HAND &&
                         e.Type != EntityType.RIGHT_HAND)
                     {
-                        catchEnemy((Event)entity);
+                        catchEnemy(e);
                     }
                 }
                 if (e.pickupGrabState == PickupGrabState.Rebounding ||
@@ -346,7 +346,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         // like a wall.
                         if (rect.Top > entity.HitboxWorld().Top && carryingEnemy == null)
                         {
-                            catchEnemy((Event)entity);
+                            catchEnemy(e);
                             return;
                         }
                         base.hitLeft(entity);
@@ -365,7 +365,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         Level.spawnEvent(entity.Position + new Vector2(8, 0), EntityType.SMOKE);
                         Level.spawnEvent(entity.Position + new Vector2(8, 8), EntityType.SMOKE);
                         Level.spawnEvent(entity.Position + new Vector2(0, 8), EntityType.SMOKE);
-                        Level.removeEvent((Event) entity);
+                        Level.removeEvent(e);
                         return;
                     }
                 }
@@ -407,9 +407,9 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 {
                     ProcessDamage(entity);
                 }
-                if (((Event)entity).pickupGrabState == PickupGrabState.Thrown)
+                if (e.pickupGrabState == PickupGrabState.Thrown)
                 {
-                    catchEnemy((Event)entity);
+                    catchEnemy(e);
                 }
                 if (e.pickupGrabState == PickupGrabState.Rebounding ||
                     e.pickupGrabState == PickupGrabState.Thrown)
@@ -417,7 +417,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                     Rectangle rect = HitboxWorld();
                     if (rect.Top > entity.HitboxWorld().Top && carryingEnemy == null)
                     {
-                        catchEnemy((Event)entity);
+                        catchEnemy(e);
                         return;
                     }
                 }
@@ -425,7 +425,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 // reverses.
                 if (carryingEnemy == null && grabbingEnemy == null && e.Type == EntityType.GRAVITY_FLIPPER && velocity.Y < 0)
                 {
-                    catchEnemy((Event)entity);
+                    catchEnemy(e);
                     standOnEnemy = null;
                     return;
                 }
@@ -524,12 +524,12 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 // The landing dust needs a fast fall (over 250) and a current animation frame
                 // shown for over 300 ms. The sound call is inside the loop, so it fires once per
                 // puff.
-                if (velocity.Y > 250 && CurrentAnimation.FrameList[(int) CurrentAnimation.CurrentFrameIndex].CurrentMilliseconds > 300)
+                if (velocity.Y > 250 && CurrentAnimation.FrameList[CurrentAnimation.CurrentFrameIndex].CurrentMilliseconds > 300)
                 {
                     for (int i = 0; i < 5; i++)
                     {
-                        Event eve = Level.spawnEvent(new Vector2(r.X - 10 + (i * 6), r.Bottom - 4), EntityType.SMOKE);
-                        eve.Acceleration = new Vector2(-10 + (i * Level.rand.Next(3, 7)), Level.rand.Next(4, 8));
+                        Event smoke = Level.spawnEvent(new Vector2(r.X - 10 + (i * 6), r.Bottom - 4), EntityType.SMOKE);
+                        smoke.Acceleration = new Vector2(-10 + (i * Level.rand.Next(3, 7)), Level.rand.Next(4, 8));
                         ScreenManager.audioManager.PlaySound("Landing 3");
                     }
                 }
@@ -553,7 +553,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 velocity.Y -= jumpSpeed;
                 forceJump = true;
             }
-            else if (entity is Event && standOnEnemy == null && carryingEnemy != (Event)entity )
+            else if (entity is Event && standOnEnemy == null && carryingEnemy != entity)
             {
                 if (carryingEnemy != null)
                 {
@@ -567,11 +567,11 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 // A full-size enemy takes 500 ms to pick up. Any other scale takes 1000 ms.
                 if (standOnEnemy.Scale.Y == 1)
                 {
-                    Timers[(int)TimerNameType.PICKUP_TIMER_NAME].MaxMilliseconds = (ushort)(500);
+                    Timers[(int)TimerNameType.PICKUP_TIMER_NAME].MaxMilliseconds = 500;
                 }
                 else
                 {
-                    Timers[(int)TimerNameType.PICKUP_TIMER_NAME].MaxMilliseconds = (ushort)(1000);
+                    Timers[(int)TimerNameType.PICKUP_TIMER_NAME].MaxMilliseconds = 1000;
                 }
                 // Standing on unfrozen horizontal fire hurts, and the fire is then destroyed like
                 // a side hit.
@@ -604,7 +604,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 forceJump = false;
                 // The ice flag is recomputed on every landing on a tile, so stepping off ice onto
                 // another tile clears it.
-                if (entity.CurrentAnimation.Name == 1933.ToString())
+                if (entity.CurrentAnimation.Name == "1933")
                 {
                     onIce = true;
                 }
@@ -620,7 +620,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         // of taking damage.
                         if (grabbingEnemy.Type == EntityType.DRILL)
                         {
-                            Level.shake((ushort)64, 0, 3, true);
+                            Level.shake(64, 0, 3, true);
                             velocity.Y = 0;
                             resetTimer(TimerNameType.JUMP_TIMER_NAME);
                             velocity.Y -= jumpSpeed;
@@ -642,14 +642,14 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
             if (entity is Event)
             {
                 Event e = (Event)entity;
-                if (((Event)entity).pickupGrabState == PickupGrabState.Thrown)
+                if (e.pickupGrabState == PickupGrabState.Thrown)
                 {
                     if (e.Type != EntityType.VERTICAL_FIRE && e.Type != EntityType.SHOOTS_LEFT &&
                         e.Type != EntityType.SHOOTS_LEFT_BLUE && e.Type != EntityType.SHOOTS_RIGHT &&
                         e.Type != EntityType.SHOOTS_RIGHT_BLUE && e.Type != EntityType.LEFT_HAND &&
                         e.Type != EntityType.RIGHT_HAND)
                     {
-                        catchEnemy((Event)entity);
+                        catchEnemy(e);
                     }
 
                 }
@@ -664,9 +664,9 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         Rectangle rect = HitboxWorld();
                         // Unlike the left side, catching from the right also needs the enemy to be
                         // pickupAble.
-                        if (rect.Top > entity.HitboxWorld().Top && carryingEnemy == null && ((Event)entity).pickupAble)
+                        if (rect.Top > entity.HitboxWorld().Top && carryingEnemy == null && e.pickupAble)
                         {
-                            catchEnemy((Event)entity);
+                            catchEnemy(e);
                             return;
                         }
                         base.hitRight(entity);
@@ -682,7 +682,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         Level.spawnEvent(entity.Position + new Vector2(8, 0), EntityType.SMOKE);
                         Level.spawnEvent(entity.Position + new Vector2(8, 8), EntityType.SMOKE);
                         Level.spawnEvent(entity.Position + new Vector2(0, 8), EntityType.SMOKE);
-                        Level.removeEvent((Event) entity);
+                        Level.removeEvent(e);
                         return;
                     }
                 }
@@ -806,9 +806,9 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 updateTimer(TimerNameType.THROW_SAFETY_TIMER, gameTime.ElapsedGameTime.Milliseconds);
             }
 
-            if (!isTimerDone(TimerNameType.SHOOT_FIRE_TIMER_NAME))
+            if (!isTimerDone(TimerNameType.INVINCIBLE_GRAV_FLIP_TIMER))
             {
-                updateTimer(TimerNameType.SHOOT_FIRE_TIMER_NAME, gameTime.ElapsedGameTime.Milliseconds);
+                updateTimer(TimerNameType.INVINCIBLE_GRAV_FLIP_TIMER, gameTime.ElapsedGameTime.Milliseconds);
             }
             // warpAvailable is cleared at this point in every frame. HandleInput and
             // HandleAnyCollision see a warp only if it is set again after this line, which is why
@@ -892,10 +892,9 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
             }
             else if (grabbingEnemy != null)
             {
-                int offset = 0;
                 // This centres the ridden enemy under the player. With an 8-wide-centre player
                 // hitbox and an enemy hitbox centre of 8 at scale 1, the offset is 8 - 4 = 4.
-                offset = hitbox.Center.X + (int)(grabbingEnemy.hitbox.Center.X * grabbingEnemy.Scale.X / 2) * -1;
+                int offset = hitbox.Center.X + (int)(grabbingEnemy.hitbox.Center.X * grabbingEnemy.Scale.X / 2) * -1;
                 grabbingEnemy.Position = new Vector2(HitboxWorld().X + offset, HitboxWorld().Bottom - grabbingEnemy.HitboxWorld().Height);
                 
                 grabbingEnemy.DesiredPosition = grabbingEnemy.Position;
@@ -1402,8 +1401,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
 
         private void syncCarryingEnemyPosition()
         {
-            int offset = 0;
-            offset = (facing == Facing.left) ? -5 : 5;
+            int offset = (facing == Facing.left) ? -5 : 5;
             if (isQueen)
             {
                 if (facing == Facing.right)
@@ -1585,7 +1583,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
             {
                 if (carryingEnemy != null)
                 {
-                    drawer.Draw(texture, carryingEnemy.HitboxWorld(), Frame.getRectangle(143.ToString()), Color.Red, 0, Vector2.Zero, spriteEffects, layer);
+                    drawer.Draw(texture, carryingEnemy.HitboxWorld(), Frame.getRectangle("143"), Color.Red, 0, Vector2.Zero, spriteEffects, layer);
                 }
             }
         }
@@ -1645,11 +1643,11 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 if (input.IsButtonDown(controllerBinding.getThrowButton(), playerIndex) ||
                             input.IsKeyDown(controllerBinding.getThrowKey(), playerIndex))
                 {
-                    Timers[(int)TimerNameType.TALKING_TIMER].MaxMilliseconds = (ushort)(16);
+                    Timers[(int)TimerNameType.TALKING_TIMER].MaxMilliseconds = 16;
                 }
                 else
                 {
-                    Timers[(int)TimerNameType.TALKING_TIMER].MaxMilliseconds = (ushort)(80);
+                    Timers[(int)TimerNameType.TALKING_TIMER].MaxMilliseconds = 80;
                 }
                 if (input.IsNewButtonPress(controllerBinding.getThrowButton(), playerIndex) ||
                             input.IsNewKeyPress(controllerBinding.getThrowKey(), playerIndex))
@@ -2124,8 +2122,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
             }
             else if (grabbingEnemy != null)
             {
-                int offset = 0;
-                offset = hitbox.Center.X + (int)(grabbingEnemy.hitbox.Center.X * grabbingEnemy.Scale.X / 2) * -1;
+                int offset = hitbox.Center.X + (int)(grabbingEnemy.hitbox.Center.X * grabbingEnemy.Scale.X / 2) * -1;
                 grabbingEnemy.Position = new Vector2(HitboxWorld().X + offset, HitboxWorld().Bottom - grabbingEnemy.HitboxWorld().Height);
                 grabbingEnemy.DesiredPosition = grabbingEnemy.Position;
             }
@@ -2148,12 +2145,12 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
             carryingEnemy.notifyPickup(this);
             // Moving the enemy up to carrying does not grow the hitbox here. RenderOffset lifts
             // the sprite by the enemy's height.
-            RenderOffset = new Vector2(0, (float)(carryingEnemy.HitboxWorld().Height));
+            RenderOffset = new Vector2(0, carryingEnemy.HitboxWorld().Height);
             isOnSomething = false;
             if (carryingEnemy.Type == EntityType.GRAVITY_FLIPPER)
             {
                 ScreenManager.audioManager.PlaySound("GravityFlip 1");
-                resetTimer(TimerNameType.SHOOT_FIRE_TIMER_NAME);
+                resetTimer(TimerNameType.INVINCIBLE_GRAV_FLIP_TIMER);
             }
         }
 
@@ -2191,9 +2188,9 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
             }
         }
 
-        public void catchEnemy(Event p)
+        public void catchEnemy(Event enemy)
         {
-            if (p.pickupAble)
+            if (enemy.pickupAble)
             {
                 if (carryingEnemy == null)
                 {
@@ -2204,7 +2201,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         // hitbox is not caught straight back.
                         if (isTimerDone(TimerNameType.THROW_SAFETY_TIMER))
                         {
-                            carryingEnemy = p;
+                            carryingEnemy = enemy;
                             grabbingEnemy = null;
                             carryingEnemy.notifyPickup(this);
                             // The hitbox grows upward by the enemy's height while the feet stay in
@@ -2285,7 +2282,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 if (carryingEnemy.Type == EntityType.GRAVITY_FLIPPER)
                 {
                     ScreenManager.audioManager.PlaySound("GravityFlip 1");
-                    resetTimer(TimerNameType.SHOOT_FIRE_TIMER_NAME);
+                    resetTimer(TimerNameType.INVINCIBLE_GRAV_FLIP_TIMER);
                     isOnSomething = false;
                 }
                 else
@@ -2391,13 +2388,13 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
             bool enoughSpace = false;
             if (carryingEnemy != null)
             {
-                Vector2 worldPos = Level.convertPositionToTilePosition(HitboxWorld());
-                Entity backTile = Level.getTile((int)worldPos.X - 1, (int)worldPos.Y);
-                Entity frontTile = Level.getTile((int)worldPos.X + 1, (int)worldPos.Y);
-                Entity backTile2 = Level.getTile((int)worldPos.X - 1, (int)worldPos.Y + 1);
-                Entity frontTile2 = Level.getTile((int)worldPos.X + 1, (int)worldPos.Y + 1);
+                Vector2 tilePosition = Level.convertPositionToTilePosition(HitboxWorld());
+                Entity leftTile = Level.getTile((int)tilePosition.X - 1, (int)tilePosition.Y);
+                Entity rightTile = Level.getTile((int)tilePosition.X + 1, (int)tilePosition.Y);
+                Entity leftTileBelow = Level.getTile((int)tilePosition.X - 1, (int)tilePosition.Y + 1);
+                Entity rightTileBelow = Level.getTile((int)tilePosition.X + 1, (int)tilePosition.Y + 1);
                 // Above the top of the level there is always room to throw.
-                if (worldPos.Y < 0)
+                if (tilePosition.Y < 0)
                 {
                     enoughSpace = true;
                 }
@@ -2406,21 +2403,21 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                     // There is room when the tile in front, at hitbox level and one row lower, is
                     // empty, inactive, passable or a platform. A gravity flipper can always be
                     // thrown.
-                    if ((facing == Facing.right) && ((frontTile == null)
-                        || (!frontTile.Active) || (frontTile.CollisionType == CollisionType.Passable)
-                        || (frontTile.CollisionType == CollisionType.Platform))
-                        && ((frontTile2 == null) || (!frontTile2.Active)
-                            || (frontTile2.CollisionType == CollisionType.Passable)
-                            || (frontTile2.CollisionType == CollisionType.Platform)))
+                    if ((facing == Facing.right) && ((rightTile == null)
+                        || (!rightTile.Active) || (rightTile.CollisionType == CollisionType.Passable)
+                        || (rightTile.CollisionType == CollisionType.Platform))
+                        && ((rightTileBelow == null) || (!rightTileBelow.Active)
+                            || (rightTileBelow.CollisionType == CollisionType.Passable)
+                            || (rightTileBelow.CollisionType == CollisionType.Platform)))
                     {
                         enoughSpace = true;
                     }
-                    else if ((facing == Facing.left) && ((backTile == null) || (!backTile.Active)
-                        || (backTile.CollisionType == CollisionType.Passable)
-                        || (backTile.CollisionType == CollisionType.Platform))
-                        && ((backTile2 == null) || (!backTile2.Active)
-                            || (backTile2.CollisionType == CollisionType.Passable)
-                            || (backTile2.CollisionType == CollisionType.Platform)))
+                    else if ((facing == Facing.left) && ((leftTile == null) || (!leftTile.Active)
+                        || (leftTile.CollisionType == CollisionType.Passable)
+                        || (leftTile.CollisionType == CollisionType.Platform))
+                        && ((leftTileBelow == null) || (!leftTileBelow.Active)
+                            || (leftTileBelow.CollisionType == CollisionType.Passable)
+                            || (leftTileBelow.CollisionType == CollisionType.Platform)))
                     {
                         enoughSpace = true;
                     }
@@ -2585,7 +2582,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                     {
                         // The splash fires only while the tile still has its resting animation. It
                         // then holds the last splash frame, so each tile splashes once.
-                        if (t.CurrentAnimation.Name == 141.ToString())
+                        if (t.CurrentAnimation.Name == ((int)EntityType.WATER1).ToString())
                         {
                             t.SwitchAnimation(AnimationName.WaterSplashing);
                             t.RenderOffset = new Vector2(0, -32);
