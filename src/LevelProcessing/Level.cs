@@ -19,8 +19,6 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
 {
     public class Level
     {
-        const float ONE_PIXEL_SCALED = 0.0625f;
-
         private int levelNumber;
         private string songName = "";
         public Random rand = new Random();
@@ -166,28 +164,28 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
         public void UpdateTilesOnly(GameTime gameTime)
         {
             Vector2 offsetTilePosition = convertPositionToTilePosition(camera.offSet);
-            int cullLef = (int)offsetTilePosition.X;
+            int cullLeft = (int)offsetTilePosition.X;
             // Two extra columns cover the tile partly shown at each edge; dividing by the camera
             // scale widens the range when zoomed out.
-            int cullRig = (int)offsetTilePosition.X + (int)(Global.ScreenWidth / Global.TileSizeX / camera.Scale.X) + 2;
+            int cullRight = (int)offsetTilePosition.X + (int)(Global.ScreenWidth / Global.TileSizeX / camera.Scale.X) + 2;
 
             int cullTop = (int)offsetTilePosition.Y - 1;
-            int cullBot = (int)offsetTilePosition.Y + (int)(Global.ScreenHeight / Global.TileSizeY / camera.Scale.Y) + 2;
+            int cullBottom = (int)offsetTilePosition.Y + (int)(Global.ScreenHeight / Global.TileSizeY / camera.Scale.Y) + 2;
 
-            if (cullLef < 0)
-                cullLef = 0;
+            if (cullLeft < 0)
+                cullLeft = 0;
 
-            if (cullRig > width)
-                cullRig = width;
+            if (cullRight > width)
+                cullRight = width;
 
             if (cullTop < 0)
                 cullTop = 0;
 
-            if (cullBot > height)
-                cullBot = height;
-            for (int i = cullLef; i < cullRig; i++)
+            if (cullBottom > height)
+                cullBottom = height;
+            for (int i = cullLeft; i < cullRight; i++)
             {
-                for (int j = cullTop; j < cullBot; j++)
+                for (int j = cullTop; j < cullBottom; j++)
                 {
                     
                     Entity tile = tiles[i, j];
@@ -243,17 +241,17 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
 
 
                     freezeAnimationTimer.Update(gameTime.ElapsedGameTime.Milliseconds);
-                int num;
+                int tilesToFreezePerTick;
                 // A longer queue freezes more tiles per tick (6 instead of 2), so large pools of
                 // water still freeze at a steady pace.
                 if (freezeQueue.Count > 20)
-                    num = 6;
+                    tilesToFreezePerTick = 6;
                 else
-                    num = 2;
+                    tilesToFreezePerTick = 2;
                 if (freezeAnimationTimer.Done)
                 {
                     freezeAnimationTimer.Reset();
-                    for (int i = 0; i < num; i++)
+                    for (int i = 0; i < tilesToFreezePerTick; i++)
                     {
                         if (freezeQueue.Count <= 0)
                             break;
@@ -276,7 +274,7 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                         freezeAnimationTimer.ForceComplete();
                 }
 
-                int tilesRenderedOriginalLoop = 0;
+                int tilesUpdatedFirstPass = 0;
                 // The first update after a stage load walks every tile so each one has been
                 // updated once before culling starts.
                 if (!updatedOnce)
@@ -296,7 +294,7 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                                 if ((alwaysRenderTiles.Count == 0 || !alwaysRenderTiles.Contains(tiles[i, j])))
                                 {
                                     tiles[i, j].Update(gameTime);
-                                    tilesRenderedOriginalLoop++;
+                                    tilesUpdatedFirstPass++;
                                 }
                             }
                         }
@@ -588,8 +586,8 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
 
         private string extractVariable(XmlDocument document, string elementName)
         {
-            string width = document.SelectSingleNode("//map[@width]").ToString();
-            return width;
+            string value = document.SelectSingleNode("//map[@width]").ToString();
+            return value;
         }
 
         private void setStage(XmlDocument map, Camera camera)
@@ -876,7 +874,7 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                                         // A duration of 40000 ms keeps the shake going for roughly
                                         // forty seconds unless a later, longer shake replaces it.
                                         ushort shakeDuration = 40000;
-                                        int shakeXAmt = (int)3, shakeYAmt = 3;
+                                        int shakeXAmt = 3, shakeYAmt = 3;
                                         shake(shakeDuration, shakeXAmt, shakeYAmt, false);
                                         break;
                                     case "renderClouds":
@@ -962,12 +960,12 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                                         ev.Layer = (float)double.Parse(child.Attributes["value"].Value.ToString());
                                         break;
                                     case "playerCount":
-                                        int playerCountFloat = int.Parse(child.Attributes["value"].Value.ToString());
+                                        int requiredPlayerCount = int.Parse(child.Attributes["value"].Value.ToString());
                                         // Setting ev to null drops this event from the level when
                                         // fewer players are present than the property asks for;
                                         // properties after this one in the same object are then
                                         // not read.
-                                        if (players.Count < playerCountFloat)
+                                        if (players.Count < requiredPlayerCount)
                                             ev = null;
                                         break;
                                 }
@@ -1187,10 +1185,10 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
 
             return ev;
         }
-        WarpLocation processWarpToProperty(string p)
+        WarpLocation processWarpToProperty(string value)
         {
             
-            string[] values = p.Split(',');
+            string[] values = value.Split(',');
             return new WarpLocation((LevelNameEnum)Enum.Parse(typeof(LevelNameEnum), values[0]), new Vector2(float.Parse(values[1]), float.Parse(values[2])));
         }
 
@@ -1200,7 +1198,7 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
         }
         public static Vector2 convertPositionToTilePosition(Rectangle rectangle)
         {
-            return new Vector2((int)((float)rectangle.X / (float)Global.TileSizeX), (int)((float)rectangle.Y / (float)Global.TileSizeY));
+            return new Vector2((int)((float)rectangle.X / Global.TileSizeX), (int)((float)rectangle.Y / Global.TileSizeY));
         }
 
         public Vector2 convertTilePositionToPosition(Vector2 tilePosition)
@@ -1362,29 +1360,29 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
         /// This clears the player links but, unlike removeAllInstancesOf, does not reset the
         /// player's bounding rectangle.
         /// </summary>
-        internal void removeEvent(Event p)
+        internal void removeEvent(Event ev)
         {
             for (int i = 0; i < events.Count; i++)
             {
-                if (events[i] != null && events[i] == p)
+                if (events[i] != null && events[i] == ev)
                 {
-                    p.Active = false;
-                    if (player.grabbingEnemy == p)
+                    ev.Active = false;
+                    if (player.grabbingEnemy == ev)
                     {
                         player.grabbingEnemy = null;
                     }
 
-                    if (player.standOnEnemy == p)
+                    if (player.standOnEnemy == ev)
                     {
                         player.standOnEnemy = null;
                     }
                    
-                    if (player.carryingEnemy == p)
+                    if (player.carryingEnemy == ev)
                     {
                         player.carryingEnemy = null;
                     }
 
-                    events.Remove(p);
+                    events.Remove(ev);
                     return;
                 }
             }
@@ -1424,11 +1422,10 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                     Entity tile = tiles[a, b];
                     if (tile != null && tile.Type != EntityType.V1 && tile.Type != EntityType.V2 && tile.Type != EntityType.V3 && tile.Type != EntityType.V4 && tile.Type != EntityType.V5 && tile.Type != EntityType.V6 && tile.Type != EntityType.V7 && tile.Type != EntityType.V8 && tile.Type != EntityType.V9 && tile.Type != EntityType.V10 && tile.Type != EntityType.V11 && tile.Type != EntityType.V12)
                     {
-                        Color color = tile.Color;
                         // Tiles whose green channel is 0 are left unchanged; Color's int
                         // constructor clamps each channel to 0-255, so a negative amount darkens
                         // the tile.
-                        if (color.G != Color.Black.G)
+                        if (tile.Color.G != Color.Black.G)
                             tile.Color = new Color(tile.Color.R + amount, tile.Color.G + amount, tile.Color.B + amount);
                     }
                 }
@@ -1455,7 +1452,7 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
             }
         }
 
-        public void TurnHollowTiles(bool p)
+        public void TurnHollowTiles(bool visible)
         {
             for (int a = 0; a < width; a++)
             {
@@ -1464,7 +1461,7 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                     Entity tile = tiles[a, b];
                     if (tile != null && tile.CollisionType == CollisionType.Passable)
                     {
-                        tile.Visible = p;
+                        tile.Visible = visible;
                     }
 
                 }
@@ -1475,26 +1472,26 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
         {
             if (testTile != null)
             {
-                Vector2 offsetTilePosition = convertPositionToTilePosition(testTile.Position);
+                Vector2 tilePosition = convertPositionToTilePosition(testTile.Position);
                 //if water or lava tile, then freeze it and check the up,down,left, and right tiles of it for freezing too.
                 if (Global.isWaterTile(testTile.Type))
                 {
                     // A tile can be queued again if its timer is more than 65% done, so water that
                     // is thawing can be frozen again without spreading in an endless loop over
                     // tiles already queued.
-                    if (!freezeQueue.Contains(offsetTilePosition) || testTile.Timers[1].PercentDone() > .65f)
+                    if (!freezeQueue.Contains(tilePosition) || testTile.Timers[(int)TimerNameType.FREEZE_TIMER_NAME].PercentDone() > .65f)
                     {
-                        freezeQueue.Add(offsetTilePosition);
-                        testTile.Timers[1].Reset();
+                        freezeQueue.Add(tilePosition);
+                        testTile.Timers[(int)TimerNameType.FREEZE_TIMER_NAME].Reset();
                         testTile.CollisionType = CollisionType.Impassable;
                         testTile.Origin = new Vector2(8, 8);
-                        cascadeFreezing(getTile((int)offsetTilePosition.X + 1, (int)offsetTilePosition.Y));
-                        cascadeFreezing(getTile((int)offsetTilePosition.X - 1, (int)offsetTilePosition.Y));
-                        cascadeFreezing(getTile((int)offsetTilePosition.X, (int)offsetTilePosition.Y + 1));
-                        cascadeFreezing(getTile((int)offsetTilePosition.X, (int)offsetTilePosition.Y - 1));
+                        cascadeFreezing(getTile((int)tilePosition.X + 1, (int)tilePosition.Y));
+                        cascadeFreezing(getTile((int)tilePosition.X - 1, (int)tilePosition.Y));
+                        cascadeFreezing(getTile((int)tilePosition.X, (int)tilePosition.Y + 1));
+                        cascadeFreezing(getTile((int)tilePosition.X, (int)tilePosition.Y - 1));
                         // This last call revisits the same tile; since its timer has just been
                         // reset, the check above stops it from queuing a second time.
-                        cascadeFreezing(getTile((int)offsetTilePosition.X, (int)offsetTilePosition.Y));
+                        cascadeFreezing(getTile((int)tilePosition.X, (int)tilePosition.Y));
                     }
                 }
             }
@@ -1689,24 +1686,20 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
         
         public void checkForFreezingEnemyCollision()
         {
-            int freezingTileCount = freezeQueue.Count;
             // A copy of the queue is walked so this check is not affected by changes to
             // freezeQueue during the loop.
             Vector2[] freezingTiles = freezeQueue.ToArray();
             for (int i = 0; i < freezingTiles.Length; i++)
             {
 
-                Vector2 Position = convertTilePositionToPosition(freezingTiles[i]);
-                Rectangle tileRec = new Rectangle((int)Position.X, (int)Position.Y, Global.TileSizeX, Global.TileSizeY);
+                Vector2 position = convertTilePositionToPosition(freezingTiles[i]);
+                Rectangle tileRec = new Rectangle((int)position.X, (int)position.Y, Global.TileSizeX, Global.TileSizeY);
                 for (int j = 0; j < events.Count; j++)
                 {
 
                     if (events[j] != null && events[j].Type != EntityType.ICE_DUDE && events[j].Type != EntityType.BROKEN_ROCKS && tileRec.Intersects(events[j].HitboxWorld()))
                     {
 
-                        int crushedCount = 0;
-
-                        crushedCount++;
                         events[j].WaterRippling = false;
                         events[j].enemyState = EnemyState.Frozen;
                         // A frozen enemy is lifted onto the top of the freezing tile, one tile
@@ -1788,7 +1781,7 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
 
                 transitionIterations++;
 
-                int pixelsColored = 0;
+                int tilesColored = 0;
                 Vector2 offsetTilePosition = convertPositionToTilePosition(camera.offSet);
 
                 minX = (int)offsetTilePosition.X;
@@ -1877,11 +1870,11 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                                 transitionTimer.MaxMilliseconds = 16;
                                 // transitionIterations goes up by one each tick, so the number of
                                 // black tiles on screen grows by one every 16 ms.
-                                if (pixelsColored < transitionIterations)
+                                if (tilesColored < transitionIterations)
                                 {
 
                                     tiles[j, i].Color = Color.Black;
-                                    pixelsColored++;
+                                    tilesColored++;
                                 }
                             }
                         }
