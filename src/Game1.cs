@@ -84,8 +84,8 @@ namespace CurseOfTheCrescentIsleDX
                     settings.IgnoreWhitespace = true;
                     string in_path = Path.Combine(dir.FullName, "Config.xml");
 
-                    string input_language = File.ReadAllText(in_path);
-                    XmlReader xmlInput = XmlReader.Create(new StringReader(input_language), settings);
+                    string configText = File.ReadAllText(in_path);
+                    XmlReader xmlInput = XmlReader.Create(new StringReader(configText), settings);
 
                     XmlDocument xmlDoc = new XmlDocument();
                     // A null XmlResolver stops Load from fetching external DTDs or entities.
@@ -138,13 +138,13 @@ namespace CurseOfTheCrescentIsleDX
                         {
                             continue;
                         }
-                        String id = ((XmlNode)node.Attributes["id"]).Value.ToString();//id
+                        String id = node.Attributes["id"].Value;//id
                         XmlNodeList cutsceneChildren = node.ChildNodes;
                         List<String> cutsceneChildrenValues = new List<string>();
                         foreach (XmlNode node2 in cutsceneChildren)
                         {
-                            cutsceneChildrenValues.Add(((XmlNode)node2.Attributes["background"]).Value.ToString());//background
-                            cutsceneChildrenValues.Add(((XmlNode)node2.Attributes["songName"]).Value.ToString());//songName
+                            cutsceneChildrenValues.Add(node2.Attributes["background"].Value);//background
+                            cutsceneChildrenValues.Add(node2.Attributes["songName"].Value);//songName
                             cutsceneChildrenValues.Add((node2.InnerText));
                         }
                         // A repeated cutscene id makes Dictionary.Add throw ArgumentException.
@@ -168,10 +168,10 @@ namespace CurseOfTheCrescentIsleDX
                         {
                             continue;
                         }
-                        FrameType id = (FrameType)Enum.Parse(typeof(FrameType), ((XmlNode)node.Attributes["id"]).Value.ToString());
+                        FrameType id = (FrameType)Enum.Parse(typeof(FrameType), node.Attributes["id"].Value);
                         // The value is parsed as int and then cast to ushort without a check, so
                         // values over 65535 wrap: 70000 becomes 4464.
-                        ushort frameLength = (ushort)int.Parse(((XmlNode)node.Attributes["milliseconds"]).Value.ToString());
+                        ushort frameLength = (ushort)int.Parse(node.Attributes["milliseconds"].Value);
                         String frameInfo = (node.InnerText);
                         String[] frameInfoSplit = frameInfo.Split(',');
                         // The inner text is "x,y,width,height", so "0,32,16,16" gives a 16x16
@@ -189,7 +189,7 @@ namespace CurseOfTheCrescentIsleDX
                         {
                             continue;
                         }
-                        String animationName = ((XmlNode)node.Attributes["id"]).Value.ToString();
+                        String animationName = node.Attributes["id"].Value;
                         String animationFrames = (node.InnerText);
                         // Frame names are not trimmed, so "a, b" keeps the leading space in " b".
                         // A repeated animation id throws on Add.

@@ -227,7 +227,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
 
 
             // The background includes a border somewhat larger than the text itself.
-            Rectangle backgroundRectangle2 = new Rectangle((int)textPosition.X - 32, (int)textPosition.Y - 16,
+            Rectangle backgroundRectangle = new Rectangle((int)textPosition.X - 32, (int)textPosition.Y - 16,
                                                   (int)textSize.X + 32 * 2,
                                                   (int)textSize.Y + 16 * 2);
 

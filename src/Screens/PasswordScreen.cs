@@ -115,7 +115,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
         {
             // The entry's own label is the letter typed, so relabeling an entry changes what it
             // enters.
-            string res = ((MenuEntry) sender).Text;
+            string letter = ((MenuEntry) sender).Text;
 
             // Fills the leftmost dash, e.g. "AB--" plus C becomes "ABC-". Once no dash remains,
             // further letters are ignored.
@@ -123,7 +123,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
             {
                 if (password[i] == '-')
                 {
-                    char[] chars = res.ToCharArray();
+                    char[] chars = letter.ToCharArray();
                     // Insert followed by Remove replaces the dash in place, keeping the length at
                     // four.
                     password = password.Insert(i, chars[0].ToString());
